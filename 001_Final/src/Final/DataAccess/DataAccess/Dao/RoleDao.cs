@@ -1,0 +1,8 @@
+using DataAccess.Model;
+
+namespace DataAccess.Dao
+{
+    public class RoleDao : DaoBase<Role>
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System.IO;
+using NHibernate;
+using NHibernate.Cfg;
+
+namespace DataAccess
+{
+    public class NHibernateHelper
+    {
+        private static ISessionFactory _factory;
+
+        public static ISession Session
+        {
+            get
+            {
+                if (_factory != null) 
+                    return _factory.OpenSession();
+                
+                Configuration configuration = new Configuration();
+                _factory = configuration.Configure(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Hibernate.cfg.xml")).BuildSessionFactory();
+                return _factory.OpenSession();
+            }
+        }
+    }
+}
