@@ -1,5 +1,4 @@
 using DataAccess.Dao;
-using PRIPO_v02.Models;
 using System;
 using System.Web;
 using System.Web.Mvc;
