@@ -69,11 +69,11 @@ namespace PRIPO_v02.Class
 
         public static float GetGrade(float result)
         {
-            if (result >= 0.9)
+            if (result >= 0.9f)
                 return 1f;
             if (result >= 0.8 && result < 0.9)
                 return 1.5f;
-            if (result >= 0.7 && result < 0.8)
+            if (result >= 0.7f && result < 0.8)
                 return 2f;
             if (result >= 0.6 && result < 0.7)
                 return 2.5f;
