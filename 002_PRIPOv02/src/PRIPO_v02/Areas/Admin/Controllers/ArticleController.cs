@@ -148,7 +148,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// 
         /// <param name="article">Created model of article</param>
         /// <returns>Index of articles</returns>
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Add(
             DataAccess.Model.Article article)
         {
@@ -201,7 +201,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// 
         /// <param name="article">Edited article model</param>
         /// <returns>Index of articles</returns>
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Update(DataAccess.Model.Article article)
         {
             if (ModelState.IsValid)

@@ -126,7 +126,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// <param name="chapter">Inserted chapter</param>
         /// <param name="presentation">Attached presentation</param>
         /// <returns>Chapters index</returns>
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Add(DataAccess.Model.Chapter chapter,
             HttpPostedFileBase presentation)
         {
@@ -203,7 +203,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// <param name="chapter">Edited chapter</param>
         /// <param name="presentation">Attached presentation</param>
         /// <returns>Chapters index</returns>
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Update(DataAccess.Model.Chapter chapter,
             HttpPostedFileBase presentation)
         {

@@ -78,7 +78,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return View();
         }
 
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Add(Article article)
         {
             if (ModelState.IsValid)
@@ -105,7 +105,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return View(article);
         }
 
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Update(Article article)
         {
             if (ModelState.IsValid)

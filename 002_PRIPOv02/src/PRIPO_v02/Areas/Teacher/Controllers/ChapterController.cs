@@ -65,7 +65,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return View();
         }
 
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Add(Chapter chapter, HttpPostedFileBase presentation)
         {
             if (ModelState.IsValid)
@@ -115,7 +115,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return View(chapter);
         }
 
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Update(Chapter chapter, HttpPostedFileBase presentation)
         {
             if (ModelState.IsValid)
