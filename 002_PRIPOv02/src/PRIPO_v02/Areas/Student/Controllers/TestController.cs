@@ -42,7 +42,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
                 QuestionsOfTestDao questionOfTestDao = new QuestionsOfTestDao();
                 IList<QuestionsOfTest> tests = questionOfTestDao.GetByTest(test);
 
-                ViewBag.Chapter = test.Chapter.Name;
+                ViewBag.Chapter = test.Chapter?.Name;
                 ViewBag.Questions = tests;
 
                 if (Request.IsAjaxRequest())
@@ -166,7 +166,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
                 foreach (QuestionsOfTest questionOfTest in tests)
                 {
                     AnswerDao answerDao = new AnswerDao();
-                    foreach (Answer answer in answerDao.GetByQuestionAndType(questionOfTest.Question, 2))
+                    foreach (Answer answer in answerDao.GetByQuestionsOfTestsAndType(questionOfTest, 2))
                     {
                         answers.Add(answer);
                     }
