@@ -273,7 +273,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
 
             userdao.Delete(user);
             // logout after self-deactivation
-
+            if (User.Identity.IsAuthenticated) { TempData["message-success"] = "Účet byl úspěšně smazán"; return RedirectToAction("Index", "User"); }
             System.Web.Security.FormsAuthentication.SignOut();
             Session.Clear();
             TempData["message-success"] = "Váš účet byl úspěšně smazán";
