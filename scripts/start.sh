@@ -22,9 +22,9 @@ if [ ! -f $RUN/pg/PG_VERSION ]; then
 fi
 if ! runuser -u postgres -- $PG/pg_ctl -D $RUN/pg status >/dev/null; then
     runuser -u postgres -- $PG/pg_ctl -D $RUN/pg -l $RUN/pg.log -w \
-        -o "-c listen_addresses=127.0.0.1 -c port=5432 -k $RUN" start >/dev/null
+        -o "-c listen_addresses=127.0.0.1 -c port=5433 -k $RUN" start >/dev/null
 fi
-PSQL="psql -h 127.0.0.1 -U postgres -q"
+PSQL="psql -h 127.0.0.1 -p 5433 -U postgres -q"
 if [ "$1" = "--fresh" ]; then
     $PSQL -c "DROP DATABASE IF EXISTS pripo" postgres
     rm -f "$WEB"/Uploads/Presentations/*.*

@@ -4,7 +4,7 @@
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 bash "$ROOT/scripts/start.sh" --fresh || exit 1
 dotnet build "$ROOT/tests/Tests.csproj" -nologo -v q || exit 1
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
     "$ROOT/tests/bin/Debug/net48/Tests.dll" "$@" | tee /tmp/pripo/tests.log
 total=$(grep -o 'Total: [0-9]*' /tmp/pripo/tests.log | tail -1 | grep -o '[0-9]*')
 errors=$(grep -o 'Errors: [0-9]*' /tmp/pripo/tests.log | tail -1 | grep -o '[0-9]*')
