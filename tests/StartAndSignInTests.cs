@@ -112,8 +112,9 @@ namespace Tests
         {
             var author = Site.CreateUser(Site.Unique("autor"), "heslo", 2);
             var titles = Enumerable.Range(0, 11).Select(i => Site.Unique("Clanek" + i)).ToList();
+            var newest = new ArticleDao().GetAll().Select(a => a.AddedDate).DefaultIfEmpty(DateTime.Now).Max();
             for (var i = 0; i < titles.Count; i++)
-                new ArticleDao().Create(new Article { Title = titles[i], Text = "Text", AddedDate = DateTime.Now.AddDays(1).AddMinutes(i), User = author });
+                new ArticleDao().Create(new Article { Title = titles[i], Text = "Text", AddedDate = newest.AddDays(1).AddMinutes(i), User = author });
 
             var admin = Site.SignIn("admin", "admin");
             var page = admin.Get("/Admin/Home");
