@@ -161,8 +161,7 @@ namespace Tests
         [Fact]
         public void ChapterDeleteTakesItsQuestionsTestsAndAnswers()
         {
-            var chapter = new Chapter { Name = Site.Unique("Mazana"), Keywords = "k", ChapterContent = "c", NumberOfQuestions = 1, Presentation = None };
-            new ChapterDao().Create(chapter);
+            var chapter = Site.CreateChapter();
             var question = new Question { Task = "Kolik?", Type = "Doplňovací", Chapter = chapter };
             new QuestionDao().Create(question);
             var right = new Answer { Text = "2", Type = 1, Question = question };

@@ -11,30 +11,7 @@ namespace Tests
     /// <summary>The DataAccess calls that no page reaches, straight on the real database</summary>
     public class DataAccessTests
     {
-        private static Chapter NewChapter(int numberOfQuestions = 1)
-        {
-            var chapter = new Chapter
-            {
-                Name = Site.Unique("kap"), Keywords = Site.Unique("klic"), ChapterContent = "Obsah",
-                NumberOfQuestions = numberOfQuestions
-            };
-            new ChapterDao().Create(chapter);
-            return chapter;
-        }
-
-        private static Question NewQuestion(Chapter chapter)
-        {
-            var question = new Question { Task = "Kolik je 1 + 1?", Type = "Doplňovací", A = "2", Chapter = chapter };
-            new QuestionDao().Create(question);
-            return question;
-        }
-
-        private static Test NewTest(User user, Chapter chapter, float grade, DateTime? date = null)
-        {
-            var test = new Test { User = user, Chapter = chapter, Grade = grade, ExecutionDate = date ?? DateTime.Now };
-            new TestDao().Create(test);
-            return test;
-        }
+        private static Question NewQuestion(Chapter chapter) => Site.CreateQuestion(chapter, "Doplňovací", new string[0]);
 
         private static QuestionsOfTest NewQuestionOfTest(Test test, Question question, int number)
         {
@@ -57,15 +34,15 @@ namespace Tests
         [Fact]
         public void TestsArePagedBySurnameAndOneUsersTestsNewestFirst()
         {
-            var chapter = NewChapter();
+            var chapter = Site.CreateChapter();
             var earlier = Site.CreateUser(Site.Unique("dao"), "heslo", 3);
             var user = Site.CreateUser(earlier.Login + "z", "heslo", 3);
             var day = DateTime.Now.Date;
-            var oldest = NewTest(user, chapter, 3, day.AddDays(-2));
-            var middle = NewTest(user, chapter, 1, day.AddDays(-1));
-            var newest = NewTest(user, chapter, 2, day);
+            var oldest = Site.CreateTest(user, chapter, 3, day.AddDays(-2));
+            var middle = Site.CreateTest(user, chapter, 1, day.AddDays(-1));
+            var newest = Site.CreateTest(user, chapter, 2, day);
             for (var i = 0; i < 3; i++)
-                NewTest(earlier, chapter, 4);
+                Site.CreateTest(earlier, chapter, 4);
 
             // every test whose user's surname comes before ours (at least the 3 of "earlier"),
             // counted by the database itself: a page of that size ends right before ours
@@ -90,17 +67,17 @@ namespace Tests
         [Fact]
         public void ResultByChapterAndScoreAverageTheGrades()
         {
-            var algebra = NewChapter();
-            var geometry = NewChapter();
+            var algebra = Site.CreateChapter();
+            var geometry = Site.CreateChapter();
             var user = Site.CreateUser(Site.Unique("dao"), "heslo", 3);
             var other = Site.CreateUser(Site.Unique("dao"), "heslo", 3);
             Assert.Equal(0f, user.Score);
 
-            NewTest(user, algebra, 1);
-            NewTest(user, algebra, 2);
-            NewTest(user, algebra, 4);
-            NewTest(user, geometry, 5);
-            NewTest(other, algebra, 5);
+            Site.CreateTest(user, algebra, 1);
+            Site.CreateTest(user, algebra, 2);
+            Site.CreateTest(user, algebra, 4);
+            Site.CreateTest(user, geometry, 5);
+            Site.CreateTest(other, algebra, 5);
 
             var result = new TestDao().GetResultForUserByChapter(user, algebra);
             Assert.Equal(7.0 / 3, result.Item1, 4);
@@ -116,9 +93,9 @@ namespace Tests
         [Fact]
         public void QuestionsOfTestsArePagedByNumberAndFoundByNumberAndTest()
         {
-            var chapter = NewChapter();
+            var chapter = Site.CreateChapter();
             var question = NewQuestion(chapter);
-            var test = NewTest(Site.CreateUser(Site.Unique("dao"), "heslo", 3), chapter, 2);
+            var test = Site.CreateTest(Site.CreateUser(Site.Unique("dao"), "heslo", 3), chapter, 2);
             // numbers below every number stored so far: ours come first
             var all = new QuestionsOfTestDao().GetAll();
             var lowest = all.Count == 0 ? 1 : all.Min(q => q.Number);
@@ -143,8 +120,8 @@ namespace Tests
         [Fact]
         public void KeywordsOfEveryChapterAndEnoughQuestions()
         {
-            var chapter = NewChapter(3);
-            var other = NewChapter();
+            var chapter = Site.CreateChapter(3);
+            var other = Site.CreateChapter();
 
             var keywords = new ChapterDao().GetAllKeywords();
             Assert.Contains(chapter.Keywords + ", ", keywords);
@@ -173,15 +150,15 @@ namespace Tests
             foreach (var chapter in chapters)
                 foreach (var grade in new[] { 1f, 2f, 3f, 3f, 3.5f })
                 {
-                    NewTest(worthy, chapter, grade);
+                    Site.CreateTest(worthy, chapter, grade);
                     if (chapter.Id != chapters[0].Id || grade != 3.5f)
-                        NewTest(short1, chapter, grade);
+                        Site.CreateTest(short1, chapter, grade);
                 }
             Assert.True(worthy.Worthy);
             // four tests in one chapter are one short of five
             Assert.False(short1.Worthy);
             // five tests there now, but averaging 2.6
-            NewTest(short1, chapters[0], 4f);
+            Site.CreateTest(short1, chapters[0], 4f);
             Assert.False(short1.Worthy);
         }
     }

@@ -18,26 +18,12 @@ namespace Tests
 
         private static User Student() => Site.CreateUser(Site.Unique("student"), "heslo", 3);
 
-        private static Chapter NewChapter()
-        {
-            var chapter = new Chapter { Name = Site.Unique("Kapitola"), Keywords = "k", ChapterContent = "obsah", NumberOfQuestions = 1 };
-            new ChapterDao().Create(chapter);
-            return chapter;
-        }
-
-        private static Question NewQuestion(Chapter chapter, params string[] rightAnswers)
-        {
-            var question = new Question { Task = Site.Unique("Ukol"), Type = "Zaškrtávací", A = "Praha", B = "Brno", C = "Pha", D = "Ostrava", Chapter = chapter };
-            new QuestionDao().Create(question);
-            foreach (var text in rightAnswers)
-                new AnswerDao().Create(new Answer { Text = text, Type = 1, Question = question });
-            return question;
-        }
+        private static Question NewQuestion(Chapter chapter, params string[] rightAnswers) =>
+            Site.CreateQuestion(chapter, "Zaškrtávací", new[] { "Praha", "Brno", "Pha", "Ostrava" }, rightAnswers);
 
         private static QuestionsOfTest NewTest(User user, Chapter chapter, Question question, float grade, DateTime date, bool state, params string[] given)
         {
-            var test = new Test { Grade = grade, ExecutionDate = date, User = user, Chapter = chapter };
-            new TestDao().Create(test);
+            var test = Site.CreateTest(user, chapter, grade, date);
             var questionsOfTest = new QuestionsOfTest { Number = 1, State = state, Test = test, Question = question };
             new QuestionsOfTestDao().Create(questionsOfTest);
             foreach (var text in given)
@@ -53,7 +39,7 @@ namespace Tests
         {
             foreach (var (site, area) in Areas())
             {
-                var chapter = NewChapter();
+                var chapter = Site.CreateChapter();
                 var ticked = Site.Unique("Zaskrt");
                 var page = site.Post(area + "/Question/Add", "chapterId", chapter.Id.ToString(), "Task", ticked, "Type", "Zaškrtávací",
                     "A", "Praha", "B", "Brno", "C", "Pha", "D", "Ostrava", "checkbox", "A", "checkbox", "C", "checkbox", "", "checkbox", "false");
@@ -84,7 +70,7 @@ namespace Tests
         {
             foreach (var (site, area) in Areas())
             {
-                var chapter = NewChapter();
+                var chapter = Site.CreateChapter();
                 var question = NewQuestion(chapter, "Praha");
                 var page = site.Post(area + "/Question/Add", "chapterId", chapter.Id.ToString(), "Task", "Jiná", "Type", "Jiný", "checkbox", "false");
                 Assert.Contains("Zadejte typ otázky ze seznamu!", page);
@@ -102,7 +88,7 @@ namespace Tests
         {
             foreach (var (site, area) in Areas())
             {
-                var chapter = NewChapter();
+                var chapter = Site.CreateChapter();
                 var question = NewQuestion(chapter, "Praha", "Pha");
                 var page = site.Get(area + "/Question/Edit/" + question.Id);
                 Assert.Contains("value=\"A\" checked", page);
@@ -125,7 +111,7 @@ namespace Tests
             var student = Student();
             foreach (var (site, area) in Areas())
             {
-                var chapter = NewChapter();
+                var chapter = Site.CreateChapter();
                 var held = NewQuestion(chapter, "Praha");
                 NewTest(student, chapter, held, 2, DateTime.Now, true, "Praha");
                 var page = site.Get(area + "/Question/Delete/" + held.Id);
@@ -143,7 +129,7 @@ namespace Tests
         [Fact]
         public void AnswerShowsRightAnswersBesideTheGivenOnes()
         {
-            var chapter = NewChapter();
+            var chapter = Site.CreateChapter();
             var question = NewQuestion(chapter, "Praha", "Pha");
             var questionsOfTest = NewTest(Student(), chapter, question, 3, DateTime.Now, false, "Ostrava");
             foreach (var (site, area) in Areas())
@@ -160,7 +146,7 @@ namespace Tests
         public void TestsAreListedSortedAndPerUser()
         {
             var student = Student();
-            var chapter = NewChapter();
+            var chapter = Site.CreateChapter();
             var question = NewQuestion(chapter, "Praha");
             var chapterTest = "/Test/Detail/" + NewTest(student, chapter, question, 1, DateTime.Now.AddYears(5), true, "Praha").Test.Id + "\"";
             var finalTest = "/Test/Detail/" + NewTest(student, null, question, 4, DateTime.Now.AddYears(5).AddMinutes(1), false, "Brno").Test.Id + "\"";
@@ -192,7 +178,7 @@ namespace Tests
             var student = Student();
             foreach (var (site, area) in Areas())
             {
-                var chapter = NewChapter();
+                var chapter = Site.CreateChapter();
                 var question = NewQuestion(chapter, "Praha");
                 var questionsOfTest = NewTest(student, chapter, question, 1, DateTime.Now, true, "Praha");
                 var test = questionsOfTest.Test;

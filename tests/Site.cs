@@ -113,5 +113,43 @@ namespace Tests
             new UserDao().Create(user);
             return user;
         }
+
+        /// <summary>Stores a chapter with no presentation straight through ChapterDao</summary>
+        public static Chapter CreateChapter(int numberOfQuestions = 1)
+        {
+            var chapter = new Chapter
+            {
+                Name = Unique("Kapitola"),
+                Keywords = Unique("klic"),
+                Description = "Popis",
+                ChapterContent = "<p>Obsah kapitoly</p>",
+                Presentation = "Prezentace nebyla přiložena",
+                NumberOfQuestions = numberOfQuestions
+            };
+            new ChapterDao().Create(chapter);
+            return chapter;
+        }
+
+        /// <summary>Stores a question with the options A-D (or none) and its right answers (Answer Type 1)</summary>
+        public static Question CreateQuestion(Chapter chapter, string type, string[] options, params string[] right)
+        {
+            var question = new Question { Task = Unique("Otázka"), Type = type, Chapter = chapter };
+            if (options.Length == 4)
+            {
+                question.A = options[0]; question.B = options[1]; question.C = options[2]; question.D = options[3];
+            }
+            new QuestionDao().Create(question);
+            foreach (var text in right)
+                new AnswerDao().Create(new Answer { Text = text, Type = 1, Question = question });
+            return question;
+        }
+
+        /// <summary>Stores a test straight through TestDao</summary>
+        public static Test CreateTest(User user, Chapter chapter, float grade, DateTime? date = null)
+        {
+            var test = new Test { User = user, Chapter = chapter, Grade = grade, ExecutionDate = date ?? DateTime.Now };
+            new TestDao().Create(test);
+            return test;
+        }
     }
 }

@@ -11,7 +11,6 @@ namespace Tests
     /// <summary>Student area: chapters, taking and grading tests, own tests (jobs 12, 13, 14)</summary>
     public class StudentTestTests
     {
-        private const string NoPresentation = "Prezentace nebyla přiložena";
         private const string TooFew = "pro vytvoření testu nebyl zadán dostatečný počet otázek";
 
         private static Site Student(out User user)
@@ -20,53 +19,17 @@ namespace Tests
             return Site.SignIn(user.Login, "heslo");
         }
 
-        private static Chapter NewChapter(int numberOfQuestions, string presentation = NoPresentation)
-        {
-            var chapter = new Chapter
-            {
-                Name = Site.Unique("Kapitola"),
-                Keywords = "klíč",
-                Description = "Popis",
-                ChapterContent = "<p>Obsah kapitoly</p>",
-                Presentation = presentation,
-                NumberOfQuestions = numberOfQuestions
-            };
-            new ChapterDao().Create(chapter);
-            return chapter;
-        }
-
-        /// <summary>A question with its right answers (Answer Type 1)</summary>
-        private static Question NewQuestion(Chapter chapter, string type, string[] options, params string[] right)
-        {
-            var question = new Question { Task = Site.Unique("Otázka"), Type = type, Chapter = chapter };
-            if (options.Length == 4)
-            {
-                question.A = options[0]; question.B = options[1]; question.C = options[2]; question.D = options[3];
-            }
-            new QuestionDao().Create(question);
-            foreach (var text in right)
-                new AnswerDao().Create(new Answer { Text = text, Type = 1, Question = question });
-            return question;
-        }
-
-        private static Test NewTest(User user, Chapter chapter, float grade)
-        {
-            var test = new Test { User = user, Chapter = chapter, Grade = grade, ExecutionDate = DateTime.Now };
-            new TestDao().Create(test);
-            return test;
-        }
-
         [Fact]
         public void ChaptersListDetailDownloadAndSearch()
         {
             var presentations = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "../../../../002_PRIPOv02/src/PRIPO_v02/Uploads/Presentations"));
-            var chapter = NewChapter(3);
+            var chapter = Site.CreateChapter(3);
             chapter.Presentation = chapter.Name + ".pdf";
             new ChapterDao().Update(chapter);
             var file = Path.Combine(presentations, chapter.Presentation);
             File.WriteAllBytes(file, new byte[] { 37, 80, 68, 70, 1, 2, 3 });
-            var bare = NewChapter(2);
+            var bare = Site.CreateChapter(2);
             var site = Student(out _);
 
             var before = new ChapterDao().GetAll().Count(c => c.Id < chapter.Id);
@@ -91,10 +54,10 @@ namespace Tests
         [Fact]
         public void TakeATestGradesTheAnswersAndShowsThem()
         {
-            var chapter = NewChapter(3);
-            var cities = NewQuestion(chapter, "Zaškrtávací", new[] { "Praha", "Brno", "Ostrava", "Plzeň" }, "Praha", "Brno");
-            var yes = NewQuestion(chapter, "Zaškrtávací", new[] { "Ano", "Ne", "Možná", "Nevím" }, "Ano");
-            NewQuestion(chapter, "Doplňovací", new string[0], "Plzeň");
+            var chapter = Site.CreateChapter(3);
+            var cities = Site.CreateQuestion(chapter, "Zaškrtávací", new[] { "Praha", "Brno", "Ostrava", "Plzeň" }, "Praha", "Brno");
+            var yes = Site.CreateQuestion(chapter, "Zaškrtávací", new[] { "Ano", "Ne", "Možná", "Nevím" }, "Ano");
+            Site.CreateQuestion(chapter, "Doplňovací", new string[0], "Plzeň");
             var site = Student(out _);
 
             var page = site.Get("/Student/Test/Generate?chapterId=" + chapter.Id);
@@ -129,8 +92,8 @@ namespace Tests
         [Fact]
         public void TooFewQuestionsAreRefusedAndTheFinalTestTakesFifty()
         {
-            var chapter = NewChapter(2);
-            NewQuestion(chapter, "Doplňovací", new string[0], "Odpověď");
+            var chapter = Site.CreateChapter(2);
+            Site.CreateQuestion(chapter, "Doplňovací", new string[0], "Odpověď");
             var site = Student(out _);
 
             var page = site.Get("/Student/Test/Generate?chapterId=" + chapter.Id);
@@ -145,7 +108,7 @@ namespace Tests
                 Assert.Contains(TooFew, page);
             }
             for (var i = count; i < 50; i++)
-                NewQuestion(chapter, "Doplňovací", new string[0], "Odpověď");
+                Site.CreateQuestion(chapter, "Doplňovací", new string[0], "Odpověď");
 
             page = site.Get("/Student/Test/Generate?chapterId=100000");
             Assert.StartsWith("/Student/Test/Index/", site.Url);
@@ -158,9 +121,9 @@ namespace Tests
         [Fact]
         public void GradedAndOtherStudentsTestsAreRefused()
         {
-            var chapter = NewChapter(1);
+            var chapter = Site.CreateChapter(1);
             var site = Student(out var user);
-            var graded = NewTest(user, chapter, 2f);
+            var graded = Site.CreateTest(user, chapter, 2f);
 
             var page = site.Get("/Student/Test/Index/" + graded.Id);
             Assert.Equal("/Student/Test/IndexAll", site.Url);
@@ -179,12 +142,12 @@ namespace Tests
         [Fact]
         public void MyTestsSortSearchAndLinkToTheResult()
         {
-            var first = NewChapter(1);
-            var second = NewChapter(1);
+            var first = Site.CreateChapter(1);
+            var second = Site.CreateChapter(1);
             var site = Student(out var user);
-            var good = NewTest(user, first, 1f);
-            var bad = NewTest(user, second, 4f);
-            NewTest(Site.CreateUser(Site.Unique("cizi"), "heslo", 3), first, 3f);
+            var good = Site.CreateTest(user, first, 1f);
+            var bad = Site.CreateTest(user, second, 4f);
+            Site.CreateTest(Site.CreateUser(Site.Unique("cizi"), "heslo", 3), first, 3f);
 
             var page = site.Get("/Student/Test/IndexAll?order=upGrade");
             Assert.True(page.IndexOf(first.Name) < page.IndexOf(second.Name));

@@ -154,8 +154,7 @@ namespace Tests
             var user = Site.CreateUser(Site.Unique("mazany"), "heslo", 3);
             var article = new Article { Title = Site.Unique("Clanek"), Text = "Text", AddedDate = DateTime.Now, User = user };
             new ArticleDao().Create(article);
-            var chapter = new Chapter { Name = Site.Unique("kap"), Keywords = "k", ChapterContent = "Obsah", NumberOfQuestions = 1 };
-            new ChapterDao().Create(chapter);
+            var chapter = Site.CreateChapter();
             var question = new Question { Task = "1 + 1?", Type = "Doplňovací", A = "2", Chapter = chapter };
             new QuestionDao().Create(question);
             var test = new Test { User = user, Chapter = chapter, Grade = 2, ExecutionDate = DateTime.Now };
