@@ -26,7 +26,7 @@ if ! runuser -u postgres -- $PG/pg_ctl -D $RUN/pg status >/dev/null; then
 fi
 PSQL="psql -h 127.0.0.1 -p 5433 -U postgres -q"
 if [ "$1" = "--fresh" ]; then
-    $PSQL -c "DROP DATABASE IF EXISTS pripo" postgres
+    $PSQL -c "DROP DATABASE IF EXISTS pripo WITH (FORCE)" postgres
     rm -f "$WEB"/Uploads/Presentations/*.*
 fi
 if ! $PSQL -tc "SELECT 1 FROM pg_database WHERE datname = 'pripo'" postgres | grep -q 1; then
