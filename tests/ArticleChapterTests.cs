@@ -162,13 +162,11 @@ namespace Tests
         public void ChapterDeleteTakesItsQuestionsTestsAndAnswers()
         {
             var chapter = Site.CreateChapter();
-            var question = new Question { Task = "Kolik?", Type = "Doplňovací", Chapter = chapter };
-            new QuestionDao().Create(question);
+            var question = Site.CreateQuestion(chapter, "Doplňovací", new string[0]);
             var right = new Answer { Text = "2", Type = 1, Question = question };
             new AnswerDao().Create(right);
             var student = Site.CreateUser(Site.Unique("zak"), "heslo", 3);
-            var test = new Test { Grade = 1, ExecutionDate = DateTime.Now, User = student, Chapter = chapter };
-            new TestDao().Create(test);
+            var test = Site.CreateTest(student, chapter, 1);
             var ofTest = new QuestionsOfTest { Number = 1, State = true, Test = test, Question = question };
             new QuestionsOfTestDao().Create(ofTest);
             var given = new Answer { Text = "2", Type = 2, QuestionsOfTest = ofTest };

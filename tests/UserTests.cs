@@ -155,10 +155,8 @@ namespace Tests
             var article = new Article { Title = Site.Unique("Clanek"), Text = "Text", AddedDate = DateTime.Now, User = user };
             new ArticleDao().Create(article);
             var chapter = Site.CreateChapter();
-            var question = new Question { Task = "1 + 1?", Type = "Doplňovací", A = "2", Chapter = chapter };
-            new QuestionDao().Create(question);
-            var test = new Test { User = user, Chapter = chapter, Grade = 2, ExecutionDate = DateTime.Now };
-            new TestDao().Create(test);
+            var question = Site.CreateQuestion(chapter, "Doplňovací", new string[0]);
+            var test = Site.CreateTest(user, chapter, 2);
             var qot = new QuestionsOfTest { Number = 1, Test = test, Question = question };
             new QuestionsOfTestDao().Create(qot);
             var answer = new Answer { Text = "2", Type = 2, QuestionsOfTest = qot };
@@ -180,7 +178,7 @@ namespace Tests
             var better = Site.CreateUser(Site.Unique("lepsi"), "heslo", 3);
             var worse = Site.CreateUser(Site.Unique("horsi"), "heslo", 3);
             foreach (var graded in new[] { Tuple.Create(better, 50f), Tuple.Create(worse, 60f), Tuple.Create(worse, 62f) })
-                new TestDao().Create(new Test { User = graded.Item1, Grade = graded.Item2, ExecutionDate = DateTime.Now });
+                Site.CreateTest(graded.Item1, null, graded.Item2);
             Assert.Equal(61f, Stored(worse.Id).Score);
 
             var admin = Admin();
