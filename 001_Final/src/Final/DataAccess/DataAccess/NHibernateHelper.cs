@@ -6,7 +6,9 @@ namespace DataAccess
 {
     public class NHibernateHelper
     {
-        private static ISessionFactory _factory;
+        private static volatile ISessionFactory _factory;
+
+        private static readonly object FactoryLock = new object();
 
         public static ISession Session
         {
@@ -15,8 +17,14 @@ namespace DataAccess
                 if (_factory != null) 
                     return _factory.OpenSession();
                 
-                Configuration configuration = new Configuration();
-                _factory = configuration.Configure(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Hibernate.cfg.xml")).BuildSessionFactory();
+                lock (FactoryLock)
+                {
+                    if (_factory == null)
+                    {
+                        Configuration configuration = new Configuration();
+                        _factory = configuration.Configure(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Hibernate.cfg.xml")).BuildSessionFactory();
+                    }
+                }
                 return _factory.OpenSession();
             }
         }

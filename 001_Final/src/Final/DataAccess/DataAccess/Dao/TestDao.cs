@@ -131,7 +131,7 @@ namespace DataAccess.Dao
 
             var all = tests.Aggregate((float)0, (current, test) => current + test.Grade);
 
-            return Tuple.Create(all / tests.Count, tests.Count);
+            return Tuple.Create(tests.Count == 0 ? 0 : all / tests.Count, tests.Count);
         }
 
         public IList<Test> GetByUserPaged(User user, int count, int page, out int totalItems)
