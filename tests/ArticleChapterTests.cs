@@ -60,7 +60,10 @@ namespace Tests
                 Assert.Contains(area.Item1 + "/Article/Detail/" + article.Id, page);
                 Assert.Equal("[\"" + title + "x\"]", site.Get(area.Item1 + "/Article/SearchRecords?query=" + title));
 
-                Assert.Contains("Článek " + title + "x byl úspěšně smazán", site.Get(area.Item1 + "/Article/Delete/" + article.Id));
+                site.Get(area.Item1 + "/Article/Delete/" + article.Id);
+                Assert.NotNull(new ArticleDao().GetById(article.Id));
+                page = site.Submit(area.Item1 + "/Article/Detail/" + article.Id, area.Item1 + "/Article/Delete/" + article.Id);
+                Assert.Contains("Článek " + title + "x byl úspěšně smazán", page);
                 Assert.Null(new ArticleDao().GetById(article.Id));
             }
         }
@@ -77,6 +80,7 @@ namespace Tests
             var id = (int)new ArticleDao().Create(new Article { Title = title, Text = "T", AddedDate = DateTime.Now });
             page = site.Post("/Admin/Article/Update", "Id", id.ToString(), "Title", "", "Text", "Jiný");
             Assert.Contains("Titulek článku je vyžadován!", page);
+            Assert.Contains("Úprava článku", page);
             Assert.Contains("action=\"/Admin/Article/Update\"", page);
             Assert.Equal("T", new ArticleDao().GetById(id).Text);
         }
@@ -106,7 +110,10 @@ namespace Tests
                 Assert.Contains(area.Item1 + "/Chapter/Detail/" + chapter.Id, site.Get(area.Item1 + "/Chapter/Search?phrase=" + name));
                 Assert.Equal("[\"" + name + "\"]", site.Get(area.Item1 + "/Chapter/SearchRecords?query=" + name));
 
-                Assert.Contains("Kapitola " + name + " byla úspěšně smazána", site.Get(area.Item1 + "/Chapter/Delete/" + chapter.Id));
+                site.Get(area.Item1 + "/Chapter/Delete/" + chapter.Id);
+                Assert.NotNull(new ChapterDao().GetById(chapter.Id));
+                page = site.Submit(area.Item1 + "/Chapter/Detail/" + chapter.Id, area.Item1 + "/Chapter/Delete/" + chapter.Id);
+                Assert.Contains("Kapitola " + name + " byla úspěšně smazána", page);
                 Assert.Null(new ChapterDao().GetById(chapter.Id));
                 Assert.False(File.Exists(Path.Combine(Presentations, name + ".pdf")));
             }
@@ -172,7 +179,7 @@ namespace Tests
             var given = new Answer { Text = "2", Type = 2, QuestionsOfTest = ofTest };
             new AnswerDao().Create(given);
 
-            var page = Site.SignIn("admin", "admin").Get("/Admin/Chapter/Delete/" + chapter.Id);
+            var page = Site.SignIn("admin", "admin").Submit("/Admin/Chapter/Detail/" + chapter.Id, "/Admin/Chapter/Delete/" + chapter.Id);
             Assert.Contains("Kapitola " + chapter.Name + " byla úspěšně smazána", page);
             Assert.Null(new ChapterDao().GetById(chapter.Id));
             Assert.Null(new QuestionDao().GetById(question.Id));

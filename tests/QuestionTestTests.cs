@@ -114,12 +114,14 @@ namespace Tests
                 var chapter = Site.CreateChapter();
                 var held = NewQuestion(chapter, "Praha");
                 NewTest(student, chapter, held, 2, DateTime.Now, true, "Praha");
-                var page = site.Get(area + "/Question/Delete/" + held.Id);
+                var page = site.Submit(area + "/Question/Detail/" + held.Id, area + "/Question/Delete/" + held.Id);
                 Assert.Contains("Otázka z Kapitoly " + chapter.Name + " je obsažena v testu", page);
                 Assert.NotNull(new QuestionDao().GetById(held.Id));
 
                 var free = NewQuestion(chapter, "Praha", "Pha");
-                page = site.Get(area + "/Question/Delete/" + free.Id);
+                site.Get(area + "/Question/Delete/" + free.Id);
+                Assert.NotNull(new QuestionDao().GetById(free.Id));
+                page = site.Submit(area + "/Question/Search?phrase=" + chapter.Name, area + "/Question/Delete/" + free.Id);
                 Assert.Contains("byla úspěšně smazána", page);
                 Assert.Null(new QuestionDao().GetById(free.Id));
                 Assert.Empty(new AnswerDao().GetByQuestion(free));
@@ -191,7 +193,9 @@ namespace Tests
                 Assert.Contains(student.Surname, site.Get(area + "/Test/Search?phrase=" + chapter.Name));
                 Assert.Equal("[\"" + chapter.Name + "\"]", site.Get(area + "/Test/SearchRecords?query=" + chapter.Name));
 
-                page = site.Get(area + "/Test/Delete/" + test.Id);
+                site.Get(area + "/Test/Delete/" + test.Id);
+                Assert.NotNull(new TestDao().GetById(test.Id));
+                page = site.Submit(area + "/Test/Detail/" + test.Id, area + "/Test/Delete/" + test.Id);
                 Assert.Contains("Test uživatele Jan " + student.Surname + " byl úspěšně smazán", page);
                 Assert.Null(new TestDao().GetById(test.Id));
                 Assert.Null(new QuestionsOfTestDao().GetById(questionsOfTest.Id));

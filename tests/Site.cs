@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using DataAccess.Dao;
 using DataAccess.Model;
 using PRIPO_v02.Class;
@@ -59,6 +60,15 @@ namespace Tests
             for (var i = 0; i < pairs.Length; i += 2)
                 fields.Add(new KeyValuePair<string, string>(pairs[i], pairs[i + 1]));
             return Read(_client.PostAsync(url, new FormUrlEncodedContent(fields)).Result);
+        }
+
+        /// <summary>Posts the form of the page that goes to the action, with its anti-forgery token</summary>
+        public string Submit(string page, string action)
+        {
+            var html = Get(page);
+            Assert.Contains("action=\"" + action + "\"", html);
+            var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            return Post(action, "__RequestVerificationToken", token);
         }
 
         /// <summary>Posts a multipart form with one file under the name "presentation"</summary>

@@ -163,7 +163,9 @@ namespace Tests
             new AnswerDao().Create(answer);
 
             var admin = Admin();
-            Assert.Contains("Účet byl úspěšně smazán", admin.Get("/Admin/User/Delete/" + user.Id));
+            admin.Get("/Admin/User/Delete/" + user.Id);
+            Assert.NotNull(Stored(user.Id));
+            Assert.Contains("Účet byl úspěšně smazán", admin.Submit("/Admin/User/Search?phrase=" + user.Surname, "/Admin/User/Delete/" + user.Id));
             Assert.Equal("/Admin/User", admin.Url);
             Assert.Null(Stored(user.Id));
             Assert.Null(new ArticleDao().GetById(article.Id));
@@ -184,8 +186,8 @@ namespace Tests
             var admin = Admin();
             var page = admin.Get("/Admin/User?order=downScore");
             Assert.InRange(page.IndexOf(worse.Login), 0, page.IndexOf(better.Login));
-            admin.Get("/Admin/User/Delete/" + better.Id);
-            admin.Get("/Admin/User/Delete/" + worse.Id);
+            admin.Submit("/Admin/User/Search?phrase=" + better.Surname, "/Admin/User/Delete/" + better.Id);
+            admin.Submit("/Admin/User/Search?phrase=" + worse.Surname, "/Admin/User/Delete/" + worse.Id);
         }
 
         [Fact]
@@ -216,7 +218,9 @@ namespace Tests
             site.Post("/Teacher/User/ActivateAcount", "userId", student.Id.ToString());
             Assert.Equal(State.Active, Stored(student.Id).State);
 
-            Assert.Contains("Účet byl úspěšně smazán", site.Get("/Teacher/User/Delete/" + student.Id));
+            site.Get("/Teacher/User/Delete/" + student.Id);
+            Assert.NotNull(Stored(student.Id));
+            Assert.Contains("Účet byl úspěšně smazán", site.Submit("/Teacher/User/Search?phrase=" + student.Surname, "/Teacher/User/Delete/" + student.Id));
             Assert.Equal("/Teacher/User", site.Url);
             Assert.Null(Stored(student.Id));
         }
@@ -240,6 +244,10 @@ namespace Tests
             Assert.Equal("student", edited.Role.Identificator);
             Assert.Equal(State.Active, edited.State);
             Assert.True(PasswordHash.ValidatePassword("heslo", edited.Password));
+
+            PostForm(site, site.Get("/Student/User/Edit"), "/Student/User/Update", "Id", other.Id.ToString(), "Surname", "Dvořák", "Gender", "Muž");
+            Assert.Equal(other.Login, Stored(other.Id).Surname);
+            Assert.Equal("Dvořák", Stored(student.Id).Surname);
         }
 
         [Fact]
@@ -265,6 +273,8 @@ namespace Tests
             var site = Site.SignIn(student.Login, "heslo");
 
             site.Get("/Student/User/DeactivateAcount");
+            Assert.Equal(State.Active, Stored(student.Id).State);
+            site.Submit("/Student/User/Detail", "/Student/User/DeactivateAcount");
             Assert.StartsWith("/?ReturnUrl=", site.Url);
             Assert.Equal(2, Stored(student.Id).State);
             site.Get("/Student/User/Detail");

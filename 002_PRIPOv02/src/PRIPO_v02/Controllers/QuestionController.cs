@@ -170,6 +170,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return RedirectToAction("Index", "Question", question);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             var questionDao = new QuestionDao();

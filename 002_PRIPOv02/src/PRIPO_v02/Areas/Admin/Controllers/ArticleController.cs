@@ -220,7 +220,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             }
             else
             {
-                return View("Create", article);
+                return View("Edit", article);
             }
 
             return RedirectToAction("Index", "Article");
@@ -236,6 +236,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// 
         /// <param name="id">Given identificator</param>
         /// <returns>Article index</returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             var dao = new ArticleDao();

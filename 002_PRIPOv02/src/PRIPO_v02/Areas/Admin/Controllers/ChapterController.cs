@@ -139,18 +139,15 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                     switch (presentation.ContentType)
                     {
                         case "application/pdf":
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Name + ".pdf"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".pdf"));
                             chapter.Presentation = chapter.Name + ".pdf";
                             break;
                         case "application/vnd.openxmlformats-officedocument.presentationml.presentation":
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Name + ".pptx"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".pptx"));
                             chapter.Presentation = chapter.Name + ".pptx";
                             break;
                         case "application/vnd.ms-powerpoint":
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Name + ".ppt"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".ppt"));
                             chapter.Presentation = chapter.Name + ".ppt";
                             break;
                         default:
@@ -216,41 +213,32 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                     switch (presentation.ContentType)
                     {
                         case "application/pdf":
-                            if (System.IO.File.Exists(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Presentation)))
+                            if (System.IO.File.Exists(PresentationPath(chapter.Presentation)))
                             {
-                                System.IO.File.Delete(Server.MapPath("~/Uploads/Presentations/"
-                                    + chapter.Presentation));
+                                System.IO.File.Delete(PresentationPath(chapter.Presentation));
                             }
 
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                            + chapter.Name + ".pdf"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".pdf"));
                             chapter.Presentation = chapter.Name + ".pdf";
 
                             break;
                         case "application/vnd.openxmlformats-officedocument.presentationml.presentation":
-                            if (System.IO.File.Exists(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Presentation)))
+                            if (System.IO.File.Exists(PresentationPath(chapter.Presentation)))
                             {
-                                System.IO.File.Delete(Server.MapPath("~/Uploads/Presentations/"
-                                    + chapter.Presentation));
+                                System.IO.File.Delete(PresentationPath(chapter.Presentation));
                             }
 
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                            + chapter.Name + ".pptx"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".pptx"));
                             chapter.Presentation = chapter.Name + ".pptx";
 
                             break;
                         case "application/vnd.ms-powerpoint":
-                            if (System.IO.File.Exists(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Presentation)))
+                            if (System.IO.File.Exists(PresentationPath(chapter.Presentation)))
                             {
-                                System.IO.File.Delete(Server.MapPath("~/Uploads/Presentations/"
-                                    + chapter.Presentation));
+                                System.IO.File.Delete(PresentationPath(chapter.Presentation));
                             }
 
-                            presentation.SaveAs(Server.MapPath("~/Uploads/Presentations/"
-                            + chapter.Name + ".ppt"));
+                            presentation.SaveAs(PresentationPath(chapter.Name + ".ppt"));
                             chapter.Presentation = chapter.Name + ".ppt";
 
                             break;
@@ -263,11 +251,9 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                 {
                     if (Request.Form["presentationControl"] != "Nezměněno")
                     {
-                        if (System.IO.File.Exists(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Presentation)))
+                        if (System.IO.File.Exists(PresentationPath(chapter.Presentation)))
                         {
-                            System.IO.File.Delete(Server.MapPath("~/Uploads/Presentations/"
-                                + chapter.Presentation));
+                            System.IO.File.Delete(PresentationPath(chapter.Presentation));
                         }
 
                         chapter.Presentation = "Prezentace nebyla přiložena";
@@ -302,7 +288,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             var dao = new ChapterDao();
             var chapter = dao.GetById(id);
 
-            string path = Path.Combine(Server.MapPath("~/Uploads/Presentations/"), chapter.Presentation);
+            string path = PresentationPath(chapter.Presentation);
             return File(path, MimeMapping.GetMimeMapping(path), chapter.Presentation);
         }
 
@@ -320,6 +306,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// 
         /// <param name="id">Given identificator</param>
         /// <returns>Chapter index</returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             var daoChapter = new ChapterDao();
@@ -329,11 +316,9 @@ namespace PRIPO_v02.Areas.Admin.Controllers
 
             var questions = daoQuestion.GetByChapter(chapter);
 
-            if (System.IO.File.Exists(Server.MapPath("~/Uploads/Presentations/"
-                + chapter.Presentation)))
+            if (System.IO.File.Exists(PresentationPath(chapter.Presentation)))
             {
-                System.IO.File.Delete(Server.MapPath("~/Uploads/Presentations/"
-                    + chapter.Presentation));
+                System.IO.File.Delete(PresentationPath(chapter.Presentation));
             }
 
             if (questions.Count == 0)
@@ -398,6 +383,17 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                 + " byla úspěšně smazána";
 
             return RedirectToAction("Index", "Chapter");
+        }
+
+        private string PresentationPath(string fileName)
+        {
+            string folder = Path.GetFullPath(Server.MapPath("~/Uploads/Presentations/"));
+            if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                folder += Path.DirectorySeparatorChar;
+            string path = Path.GetFullPath(Path.Combine(folder, fileName ?? String.Empty));
+            if (!path.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                throw new HttpException(400, "Neplatný název souboru prezentace");
+            return path;
         }
     }
 }

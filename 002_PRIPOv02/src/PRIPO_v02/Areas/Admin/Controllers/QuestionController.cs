@@ -240,6 +240,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             return RedirectToAction("Index", "Question", question);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             var dao = new QuestionDao();

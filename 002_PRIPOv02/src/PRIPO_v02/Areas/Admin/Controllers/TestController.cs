@@ -91,6 +91,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             return View(resultsList);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             TestDao testDao = new TestDao();  

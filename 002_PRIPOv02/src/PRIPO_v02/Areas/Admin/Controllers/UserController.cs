@@ -245,6 +245,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             var userDao = new UserDao();
@@ -295,7 +296,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
 
             userDao.Delete(user);
 
-            if (User.Identity.IsAuthenticated)
+            if (user.Login != User.Identity.Name)
             {
                 TempData["message-success"] = "Účet byl úspěšně smazán";
                 return RedirectToAction("Index", "User");

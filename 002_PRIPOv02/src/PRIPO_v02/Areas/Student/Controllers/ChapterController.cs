@@ -75,7 +75,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
         public FileResult Download(int id)
         {
             Chapter chapter = new ChapterDao().GetById(id);   
-            string filepath = Path.Combine(Server.MapPath("~/Uploads/Presentations/"), chapter.Presentation);
+            string filepath = Path.Combine(Server.MapPath("~/Uploads/Presentations/"), Path.GetFileName(chapter.Presentation));
             return File(filepath, MimeMapping.GetMimeMapping(filepath), chapter.Presentation);
         }
     }

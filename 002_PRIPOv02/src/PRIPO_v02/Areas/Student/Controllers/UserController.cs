@@ -75,7 +75,8 @@ namespace PRIPO_v02.Areas.Student.Controllers
                 var daoUser = new UserDao();
                 var daoRole = new RoleDao();
 
-                var userDatabase = daoUser.GetById(user.Id);
+                var userDatabase = daoUser.GetByLogin(User.Identity.Name);
+                user.Id = userDatabase.Id;
                 user.Role = daoRole.GetById(userDatabase.Role.Id);
 
                 if (daoUser.GetByLogin(user.Login) != null
@@ -112,7 +113,8 @@ namespace PRIPO_v02.Areas.Student.Controllers
             {
                 var dao = new UserDao();
 
-                var userDatabase = dao.GetById(user.Id);
+                var userDatabase = dao.GetByLogin(User.Identity.Name);
+                user.Id = userDatabase.Id;
                 user.Role = new RoleDao().GetById(userDatabase.Role.Id);
 
                 if (PasswordHash.ValidatePassword(user.CurrentPassword, userDatabase.Password))
@@ -148,6 +150,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
         /// </summary>
         /// 
         /// <returns>Homepage</returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeactivateAcount()
         {
             if (!ModelState.IsValid)

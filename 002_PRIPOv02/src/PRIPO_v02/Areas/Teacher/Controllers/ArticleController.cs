@@ -120,11 +120,12 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             }
             else
             {
-                return View("Create", article);
+                return View("Edit", article);
             }
             return RedirectToAction("Index", "Article");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             ArticleDao articleDao = new ArticleDao();

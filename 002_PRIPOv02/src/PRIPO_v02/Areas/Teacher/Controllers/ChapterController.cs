@@ -184,6 +184,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return File(path, MimeMapping.GetMimeMapping(path), chapter.Presentation);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             ChapterDao chapterDao = new ChapterDao();

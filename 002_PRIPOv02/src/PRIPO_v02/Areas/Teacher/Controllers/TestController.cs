@@ -77,6 +77,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             return View(classes);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             TestDao testDao = new TestDao();

@@ -228,6 +228,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             TempData["message-success"] = "Všichni registrovaní uživatelé byli úspěšně aktivováni";
             return RedirectToAction("Index");
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int id)
         {
             UserDao userdao = new UserDao();
@@ -273,7 +274,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
 
             userdao.Delete(user);
             // logout after self-deactivation
-            if (User.Identity.IsAuthenticated) { TempData["message-success"] = "Účet byl úspěšně smazán"; return RedirectToAction("Index", "User"); }
+            if (user.Login != User.Identity.Name) { TempData["message-success"] = "Účet byl úspěšně smazán"; return RedirectToAction("Index", "User"); }
             System.Web.Security.FormsAuthentication.SignOut();
             Session.Clear();
             TempData["message-success"] = "Váš účet byl úspěšně smazán";
