@@ -36,8 +36,7 @@ namespace DataAccess.Dao
                 .QueryOver<Chapter>()
                 .List<Chapter>();
 
-            var result = all.Aggregate("", (current, chapter) => current + chapter.Keywords + ", ");
-            return result;
+            return all.Aggregate("", (current, chapter) => current + chapter.Keywords + ", ");
         }
     }
 }

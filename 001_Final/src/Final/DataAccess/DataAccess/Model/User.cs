@@ -68,11 +68,10 @@ namespace DataAccess.Model
                 {
                     var sum = tests.Aggregate((float) 0, (current, test) => current + test.Grade);
                     var average = sum/tests.Count;
-                    return tests.Count >= 5 &&  average <= (float)2.5;
+                    return tests.Count >= 5 &&  average <= 2.5f;
                 });
-                var worthyChapters = result.Count(result1 => result1);
-                var isWorthy = worthyChapters == chapters.Count;
-                return isWorthy;
+                var worthyChapters = result.Count(worthy => worthy);
+                return worthyChapters == chapters.Count;
             }
         }
         public virtual DateTime RegistrationDate { get; set; }

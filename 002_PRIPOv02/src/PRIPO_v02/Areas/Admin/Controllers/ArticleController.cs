@@ -25,10 +25,10 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 10;
 
-            int totalPages;
+            int totalItems;
             var articles = new ArticleDao().GetArticlesPaged(
                 10, currentPage,
-                out totalPages);
+                out totalItems);
 
             if (Request.IsAjaxRequest())
                 return PartialView(articles);
@@ -50,10 +50,10 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 5;
 
-            int totalPages;
+            int totalItems;
             var articles = new ArticleDao().GetArticlesPaged(
                 5, currentPage,
-                out totalPages);
+                out totalItems);
 
             if (Request.IsAjaxRequest())
                 return PartialView(articles);
@@ -73,7 +73,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             var daoArticle = new ArticleDao();
 
             var found = daoArticle.SearchArticles(query);
-            var returnList = from article in found.Cast<DataAccess.Model.Article>()
+            var returnList = from article in found
                              select article.Title;
 
             IList<string> responses = returnList.ToList();
@@ -86,8 +86,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                 setFilter.Add(response);
             }
 
-            var result = Json(setFilter, JsonRequestBehavior.AllowGet);
-            return result;
+            return Json(setFilter, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -140,7 +139,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         /// <summary>
         /// Triggers articles dao gets currently logged-in user
         /// from session through user dao and
-        /// tries to validate given article1
+        /// tries to validate given article
         /// if it is valid then it is created,
         /// if not then it returns original con- 
         /// -troller with values from current data

@@ -27,10 +27,10 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 8;
 
-            int totalPages;
+            int totalItems;
             var chapters = new ChapterDao().GetChaptersPaged(
                 8, currentPage,
-                out totalPages);
+                out totalItems);
 
             if (Request.IsAjaxRequest())
                 return PartialView(chapters);
@@ -50,7 +50,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             var daoChapter = new ChapterDao();
 
             var found = daoChapter.SearchChapters(query);
-            var returnList = from chapter in found.Cast<DataAccess.Model.Chapter>()
+            var returnList = from chapter in found
                              select chapter.Name;
 
             IList<string> responses = returnList.ToList();
@@ -63,8 +63,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
                 setFilter.Add(response);
             }
 
-            var result = Json(setFilter, JsonRequestBehavior.AllowGet);
-            return result;
+            return Json(setFilter, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         public ActionResult Index(int? page, int itemsOnPage, string controler, string view, int? id, string order)
         {
             var pageVal = page ?? 1;
-            ViewBag.Pages = (int)Math.Ceiling((double)CheckControler(controler,id)/ (double)itemsOnPage);
+            ViewBag.Pages = (int)Math.Ceiling((double)CheckControler(controler,id)/ itemsOnPage);
             ViewBag.CurrentPage = pageVal;
             ViewBag.Id = id;
 

@@ -16,9 +16,9 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             var currentPage = page ?? 1;
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 10;
-            int pageCount;
+            int totalItems;
             var dao = new QuestionDao();
-            IList<Question> questions = dao.GetQuestionsPaged(10, currentPage, out pageCount);
+            IList<Question> questions = dao.GetQuestionsPaged(10, currentPage, out totalItems);
             if (Request.IsAjaxRequest())
                 return PartialView(questions);
             return View(questions);
@@ -28,14 +28,13 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         {
             var dao = new QuestionDao();
             var searchedQuestions = dao.SearchQuestions(query);
-            IList<string> response = searchedQuestions.Cast<Question>().Select(question => question.Chapter.Name).ToList();
-            IList<string> responses1 = new List<string>();
-            foreach (var response1 in response.Where(response1 => !responses1.Contains(response1)))
+            IList<string> responses = searchedQuestions.Select(question => question.Chapter.Name).ToList();
+            IList<string> uniqueResponses = new List<string>();
+            foreach (var response in responses.Where(response => !uniqueResponses.Contains(response)))
             {
-                responses1.Add(response1);
+                uniqueResponses.Add(response);
             }
-            var json = Json(responses1, JsonRequestBehavior.AllowGet);
-            return json;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(String phrase)

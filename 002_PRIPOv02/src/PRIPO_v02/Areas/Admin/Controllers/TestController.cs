@@ -53,16 +53,15 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         public JsonResult SearchRecords(string query)
         {
             IList<Test> testsList = new TestDao().SearchTests(query);
-            IList<string> responses = testsList.Cast<Test>().Select(test => test.Chapter.Name).ToList();
-            IList<string> responses1 = new List<string>();
+            IList<string> responses = testsList.Select(test => test.Chapter.Name).ToList();
+            IList<string> uniqueResponses = new List<string>();
 
-            foreach (string response in responses.Where(response => !responses1.Contains(response)))
+            foreach (string response in responses.Where(response => !uniqueResponses.Contains(response)))
             {
-                responses1.Add(response);
+                uniqueResponses.Add(response);
             }
 
-            JsonResult response2 = Json(responses1, JsonRequestBehavior.AllowGet);
-            return response2;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(string phrase)

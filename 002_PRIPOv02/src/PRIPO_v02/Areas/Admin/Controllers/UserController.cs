@@ -55,18 +55,18 @@ namespace PRIPO_v02.Areas.Admin.Controllers
         {
             IList<User> users = new UserDao().SearchUsers(query);
 
-            var response1 = users.Cast<User>().Select(user => user.Surname).ToList();
+            var responses = users.Select(user => user.Surname).ToList();
 
             ViewBag.Roles = new RoleDao().GetAll();
 
-            IList<string> responses1 = new List<string>();
+            IList<string> uniqueResponses = new List<string>();
 
-            foreach (string response in response1.Where(response => !responses1.Contains(response)))
+            foreach (string response in responses.Where(response => !uniqueResponses.Contains(response)))
             {
-                responses1.Add(response);
+                uniqueResponses.Add(response);
             }
 
-            return Json(responses1, JsonRequestBehavior.AllowGet);
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(string phrase)

@@ -15,11 +15,11 @@ namespace PRIPO_v02.Areas.Student.Controllers
         public ActionResult Index(int? page)
         {
             int currentPage = page ?? 1;
-            int numPages;
+            int totalItems;
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 10;
 
-            IList<Article> articles = new ArticleDao().GetArticlesPaged(10, currentPage, out numPages);
+            IList<Article> articles = new ArticleDao().GetArticlesPaged(10, currentPage, out totalItems);
 
             if (Request.IsAjaxRequest())
                 return PartialView(articles);

@@ -17,12 +17,12 @@ namespace PRIPO_v02.Areas.Student.Controllers
         public ActionResult Index(int? page)
         {
             int currentPage = page ?? 1;
-            int numPages;
+            int totalItems;
 
             ViewBag.CurrentPage = currentPage;
             ViewBag.ItemsOnPage = 8;
 
-            IList<Chapter> chapters = new ChapterDao().GetChaptersPaged(8, currentPage, out numPages);
+            IList<Chapter> chapters = new ChapterDao().GetChaptersPaged(8, currentPage, out totalItems);
             TestHelper.ClearTests(new UserDao().GetByLogin(User.Identity.Name).Id);
             if (Request.IsAjaxRequest())
                 return PartialView(chapters);
@@ -33,21 +33,20 @@ namespace PRIPO_v02.Areas.Student.Controllers
         public JsonResult SearchRecords(string query)
         {
             // The source, the number of records in JSON not important
-            IList<Chapter> firms = new ChapterDao().SearchChapters(query);
-            IList<string> responses = firms.Cast<Chapter>()
+            IList<Chapter> chapters = new ChapterDao().SearchChapters(query);
+            IList<string> responses = chapters
                             .Select(chapter => chapter.Name)
-                            .ToList<string>();
+                            .ToList();
 
             // To keep the response unique
-            IList<string> fr = new List<string>();
+            IList<string> uniqueResponses = new List<string>();
 
             // If you have to break the loop, use foreach loop as LINQ would iterate over entire collection
-            foreach(var response in responses.Where(response => !fr.Contains(response))) {
-            	fr.Add(response);
+            foreach(var response in responses.Where(response => !uniqueResponses.Contains(response))) {
+            	uniqueResponses.Add(response);
             }
 
-            JsonResult json = Json(fr, JsonRequestBehavior.AllowGet);
-            return json;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
         public ActionResult Search(string phrase)
         {

@@ -40,10 +40,10 @@ namespace PRIPO_v02.Areas.Student.Controllers
             else
             {
                 QuestionsOfTestDao questionOfTestDao = new QuestionsOfTestDao();
-                IList<QuestionsOfTest> tests = questionOfTestDao.GetByTest(test);
+                IList<QuestionsOfTest> questionsOfTests = questionOfTestDao.GetByTest(test);
 
                 ViewBag.Chapter = test.Chapter?.Name;
-                ViewBag.Questions = tests;
+                ViewBag.Questions = questionsOfTests;
 
                 if (Request.IsAjaxRequest())
                 {
@@ -103,7 +103,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
             TestDao testDao = new TestDao();
             IList<Test> tests = testDao.SearchTestsByUser(query, user);
 
-            IList<String> responses = tests.Cast<Test>().Select(test => test.Chapter.Name).ToList();
+            IList<String> responses = tests.Select(test => test.Chapter.Name).ToList();
 
             IList<String> uniqueResponses = new List<String>();
 
@@ -159,11 +159,11 @@ namespace PRIPO_v02.Areas.Student.Controllers
             else
             {
                 QuestionsOfTestDao questionOfTestDao = new QuestionsOfTestDao();
-                IList<QuestionsOfTest> tests = questionOfTestDao.GetByTest(test);
+                IList<QuestionsOfTest> questionsOfTests = questionOfTestDao.GetByTest(test);
 
                 IList<Answer> answers = new List<Answer>();
 
-                foreach (QuestionsOfTest questionOfTest in tests)
+                foreach (QuestionsOfTest questionOfTest in questionsOfTests)
                 {
                     AnswerDao answerDao = new AnswerDao();
                     foreach (Answer answer in answerDao.GetByQuestionsOfTestsAndType(questionOfTest, 2))
@@ -196,7 +196,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
 
             QuestionsOfTestDao questionsOfTestDao = new QuestionsOfTestDao();
 
-            Random Random = new Random();
+            Random random = new Random();
             Test test = new Test()
             {
                 ExecutionDate = DateTime.Now,
@@ -227,17 +227,17 @@ namespace PRIPO_v02.Areas.Student.Controllers
                     while (i < 50)
                     {
                         i++;
-                        int index = Random.Next(0, questionbyId.Count);
+                        int index = random.Next(0, questionbyId.Count);
                         int questionId = questionbyId.ElementAt(index);
                         questionbyId.RemoveAt(index);
                         Question validquestion = questionDao.GetById(questionId);
-                        QuestionsOfTest questionstTest = new QuestionsOfTest()
+                        QuestionsOfTest questionOfTest = new QuestionsOfTest()
                         {
                             Question = validquestion,
                             Number = i,
                             Test = test
                         };
-                        questionsOfTestDao.Create(questionstTest);
+                        questionsOfTestDao.Create(questionOfTest);
                     }
 
                     return RedirectToAction("Index", new { id = test.Id });
@@ -260,20 +260,20 @@ namespace PRIPO_v02.Areas.Student.Controllers
                     {
                         i++;
 
-                        int index = Random.Next(0, questionsById.Count);
+                        int index = random.Next(0, questionsById.Count);
                         int questionId = questionsById.ElementAt(index);
 
                         questionsById.RemoveAt(index);
                         Question validquestion = questionDao.GetById(questionId);
 
-                        QuestionsOfTest questionstTest = new QuestionsOfTest()
+                        QuestionsOfTest questionOfTest = new QuestionsOfTest()
                         {
                             Question = validquestion,
                             Number = i,
                             Test = test
                         };
 
-                        questionsOfTestDao.Create(questionstTest);
+                        questionsOfTestDao.Create(questionOfTest);
                     }
                     return RedirectToAction("Index", new { id = test.Id });
             }
@@ -304,12 +304,12 @@ namespace PRIPO_v02.Areas.Student.Controllers
 
             AnswerDao answerDao = new AnswerDao();
             QuestionsOfTestDao questionOfTestDao = new QuestionsOfTestDao();
-            IList<QuestionsOfTest> tests = questionOfTestDao.GetByTest(test);
+            IList<QuestionsOfTest> questionsOfTests = questionOfTestDao.GetByTest(test);
             float good = 0;
 
             IList<Answer> answers = new List<Answer>();
 
-            foreach (QuestionsOfTest questionOfTest in tests)
+            foreach (QuestionsOfTest questionOfTest in questionsOfTests)
             {
                 string studentAnswer = Request.Form[questionOfTest.Number.ToString()];
                 answers.Clear();
@@ -336,7 +336,7 @@ namespace PRIPO_v02.Areas.Student.Controllers
                 }
             }
 
-            float result = good / tests.Count;
+            float result = good / questionsOfTests.Count;
             test.Grade = TestHelper.GetGrade(result);
             testDao.Update(test);
 

@@ -30,16 +30,15 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
         {
             ChapterDao chapterDao = new ChapterDao();
             IList<Chapter> searchResult = chapterDao.SearchChapters(query);
-            IList<string> responses = searchResult.Cast<Chapter>().Select(chapter => chapter.Name).ToList();
+            IList<string> responses = searchResult.Select(chapter => chapter.Name).ToList();
 
-            IList<string> responses1 = new List<string>();
-            foreach (string response in responses.Where(response => !responses1.Contains(response)))
+            IList<string> uniqueResponses = new List<string>();
+            foreach (string response in responses.Where(response => !uniqueResponses.Contains(response)))
             {
-                responses1.Add(response);
+                uniqueResponses.Add(response);
             }
 
-            JsonResult result = Json(responses1, JsonRequestBehavior.AllowGet);
-            return result;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(string phrase)

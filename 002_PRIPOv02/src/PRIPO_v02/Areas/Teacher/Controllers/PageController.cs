@@ -30,7 +30,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
         public ActionResult Index(int? page, int itemsOnPage, string controler, string view, int? id, string order)
         {
             int realPage = page ?? 1;
-            ViewBag.Pages = (int)Math.Ceiling((double)CheckControler(controler, id) / (double) itemsOnPage); //Количество страниц в пагинации. 
+            ViewBag.Pages = (int)Math.Ceiling((double)CheckControler(controler, id) / itemsOnPage); //Количество страниц в пагинации. 
             ViewBag.CurrentPage = realPage;         
             ViewBag.Id = id;
             ViewBag.View = view;                        

@@ -25,16 +25,14 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
         public JsonResult SearchRecords(string query)
         {
             var list = new QuestionDao().SearchQuestions(query);
-            var chapterNames = list.Cast<Question>().Select(question => question.Chapter.Name).ToList();
+            var chapterNames = list.Select(question => question.Chapter.Name).ToList();
 
             IList<string> responses = new List<string>();
             foreach (var name in chapterNames.Where(response => !responses.Contains(response)))
             {
                 responses.Add(name);
             }
-            var jsonObject = Json(responses, JsonRequestBehavior.AllowGet);
-
-            return jsonObject;
+            return Json(responses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(string phrase)
@@ -200,13 +198,13 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
 
         public ActionResult Answer(int id)
         {
-            var questionsOfTests = new QuestionsOfTestDao().GetById(id);
-            var anwserDao = new AnswerDao();
+            var questionsOfTest = new QuestionsOfTestDao().GetById(id);
+            var answerDao = new AnswerDao();
 
-            ViewBag.RightAnswers = anwserDao.GetByQuestionAndType(questionsOfTests.Question, 1);
-            ViewBag.Answers = anwserDao.GetByQuestionsOfTestsAndType(questionsOfTests, 2);
+            ViewBag.RightAnswers = answerDao.GetByQuestionAndType(questionsOfTest.Question, 1);
+            ViewBag.Answers = answerDao.GetByQuestionsOfTestsAndType(questionsOfTest, 2);
 
-            return Request.IsAjaxRequest() ? this.PartialView(questionsOfTests) : View(questionsOfTests);
+            return Request.IsAjaxRequest() ? this.PartialView(questionsOfTest) : View(questionsOfTest);
         }
 
         public ActionResult Detail(int id)

@@ -18,8 +18,8 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
             var pageIndex = page ?? 1;
             var user = new UserDao().GetById(id);
             TestHelper.ClearTests(user.Id);
-            int totalPageCount;
-            var tests = new TestDao().GetTestsByUserAndOrderPaged(10, pageIndex, out totalPageCount, order, user);
+            int totalItems;
+            var tests = new TestDao().GetTestsByUserAndOrderPaged(10, pageIndex, out totalItems, order, user);
             ViewBag.CurrentPage = pageIndex;
             ViewBag.ItemsOnPage = 10;
             ViewBag.Order = order;
@@ -34,28 +34,27 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
         {
             var pageIndex = page ?? 1;
             TestHelper.ClearTests(null);
-            int totalPageCount;
-            var classes = new TestDao().GetTestsByOrderPaged(10, pageIndex, out totalPageCount, order);
+            int totalItems;
+            var tests = new TestDao().GetTestsByOrderPaged(10, pageIndex, out totalItems, order);
             ViewBag.CurrentPage = pageIndex;
             ViewBag.ItemsOnPage = 10;
             ViewBag.Order = order;
 
             if (Request.IsAjaxRequest())
-                return PartialView(classes);
-            return View(classes);
+                return PartialView(tests);
+            return View(tests);
         }
 
         public JsonResult SearchRecords(string query)
         {
             IList<Test> tests = new TestDao().SearchTests(query);
-            IList<string> responses2 = tests.Cast<Test>().Select(test => test.Chapter.Name).ToList();
-            IList<string> responses = new List<string>();
-            foreach (var response in responses2.Where(response => !responses.Contains(response)))
+            IList<string> responses = tests.Select(test => test.Chapter.Name).ToList();
+            IList<string> uniqueResponses = new List<string>();
+            foreach (var response in responses.Where(response => !uniqueResponses.Contains(response)))
             {
-                responses.Add(response);
+                uniqueResponses.Add(response);
             }
-            var result = Json(responses, JsonRequestBehavior.AllowGet);
-            return result;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult Search(string phrase)
@@ -69,12 +68,12 @@ namespace PRIPO_v02.Areas.Teacher.Controllers
         public ActionResult Detail(int id)
         {
             var test = new TestDao().GetById(id);
-            IList<QuestionsOfTest> classes = new QuestionsOfTestDao().GetByTest(test);
+            IList<QuestionsOfTest> questionsOfTests = new QuestionsOfTestDao().GetByTest(test);
             ViewBag.test = test;
 
             if (Request.IsAjaxRequest())
-                return PartialView(classes);
-            return View(classes);
+                return PartialView(questionsOfTests);
+            return View(questionsOfTests);
         }
 
         [HttpPost, ValidateAntiForgeryToken]

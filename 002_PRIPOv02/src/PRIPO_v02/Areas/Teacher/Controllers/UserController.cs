@@ -16,20 +16,20 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
         public ActionResult Index(int? page, string order) {
 
             int currentpage = page ?? 1;
-            int numPages;
+            int totalItems;
 
             UserDao userdao = new UserDao();
             TestHelper.ClearTests(null);
             IList<User> notactivatedusers = userdao.GetAllDeactivated();
-            foreach (User i in notactivatedusers)
+            foreach (User user in notactivatedusers)
             {
-                TimeSpan timepassedfromregister = DateTime.Now - i.RegistrationDate;
-                switch (i.State)
+                TimeSpan timepassedfromregister = DateTime.Now - user.RegistrationDate;
+                switch (user.State)
                 {
                     case 2:
                         if (timepassedfromregister.TotalDays > 360)
                         {
-                            Delete(i.Id);
+                            Delete(user.Id);
                             TempData["message-success"] = "Uživatelské účty byly úspěšně vyčištěny";
                         }
                         break;
@@ -37,7 +37,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
                     default:
                         if (timepassedfromregister.TotalDays > 30)
                         {
-                            Delete(i.Id);
+                            Delete(user.Id);
                             TempData["message-success"] = "Uživatelské účty byly úspěšně vyčištěny";
                         }
                         break;
@@ -45,7 +45,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             }
             Role role = new RoleDao().GetById(3);
 
-            IList<User> users = userdao.GetUsersByOrderAndRolePaged(10, currentpage, out numPages, order, role);
+            IList<User> users = userdao.GetUsersByOrderAndRolePaged(10, currentpage, out totalItems, order, role);
 
                 ViewBag.CurrentPage = currentpage;
                 ViewBag.ItemsOnPage = 10;
@@ -63,21 +63,20 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             // The source, the number of records in JSON not important
 
             Role role = new RoleDao().GetById(3);
-            IList<User> firms = new UserDao().SearchUsersByRole(query,role);
-            IList<string> responses = firms.Cast<User>()
+            IList<User> users = new UserDao().SearchUsersByRole(query,role);
+            IList<string> responses = users
                             .Select(user => user.Surname)
-                            .ToList<string>();
+                            .ToList();
 
             // To keep the response unique
-            IList<string> fr = new List<string>();
+            IList<string> uniqueResponses = new List<string>();
 
             // If you have to break the loop, use foreach loop as LINQ would iterate over entire collection
-            foreach(var response in responses.Where(response => !fr.Contains(response))) {
-            	fr.Add(response);
+            foreach(var response in responses.Where(response => !uniqueResponses.Contains(response))) {
+            	uniqueResponses.Add(response);
             }
 
-            JsonResult json = Json(fr, JsonRequestBehavior.AllowGet);
-            return json;
+            return Json(uniqueResponses, JsonRequestBehavior.AllowGet);
         }
 
         // GET : Teacher/user/search
@@ -219,10 +218,10 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
                 TempData["message-error"] = "Nebyl nalezen žádný neaktivovaný účet";
                 return RedirectToAction("Index");
             }
-            foreach (User i in users)
+            foreach (User user in users)
             {
-                i.State = 1;
-                userdao.Merge(i);
+                user.State = 1;
+                userdao.Merge(user);
             }
 
             TempData["message-success"] = "Všichni registrovaní uživatelé byli úspěšně aktivováni";
@@ -238,9 +237,9 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             IList<Article> articlesforuser = articledao.GetByUser(user);
             if (articlesforuser.Count != 0)
             {
-                foreach (Article i in articlesforuser)
+                foreach (Article article in articlesforuser)
                 {
-                    articledao.Delete(i);
+                    articledao.Delete(article);
                 }
             }
             TestDao testdao = new TestDao();
@@ -249,25 +248,25 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             {
                 AnswerDao answerdao = new AnswerDao();
                 QuestionsOfTestDao QOTdao = new QuestionsOfTestDao();
-                foreach (Test i in userstestlist)
+                foreach (Test test in userstestlist)
                 {
-                    IList<QuestionsOfTest> questionListOfCurrentTest = QOTdao.GetByTest(i);
+                    IList<QuestionsOfTest> questionListOfCurrentTest = QOTdao.GetByTest(test);
                     if (questionListOfCurrentTest.Count != 0)
                     {
-                        foreach (QuestionsOfTest j in questionListOfCurrentTest)
+                        foreach (QuestionsOfTest questionOfTest in questionListOfCurrentTest)
                         {
-                            IList<Answer> answerListForCurrentQOT = answerdao.GetByQuestionsOfTestsAndType(j, 2);
-                            foreach (Answer k in answerListForCurrentQOT)
+                            IList<Answer> answerListForCurrentQOT = answerdao.GetByQuestionsOfTestsAndType(questionOfTest, 2);
+                            foreach (Answer answer in answerListForCurrentQOT)
                             {
-                                answerdao.Delete(k);
+                                answerdao.Delete(answer);
                             }
-                            QOTdao.Delete(j);
+                            QOTdao.Delete(questionOfTest);
                         }
-                        i.Questions = null;
-                        testdao.Delete(i);
+                        test.Questions = null;
+                        testdao.Delete(test);
                     }
                     else {
-                        testdao.Delete(i);
+                        testdao.Delete(test);
                     }
                 }
             }
