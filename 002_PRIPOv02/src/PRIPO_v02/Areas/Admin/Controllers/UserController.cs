@@ -195,7 +195,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
             {
                 var userDao = new UserDao();
                 var user = userDao.GetById(userId);
-                user.State = 1;
+                user.State = State.Active;
 
                 userDao.Merge(user);
                 TempData["message-success"] = "Uživatelský účet " + user.Name + " " + user.Surname + " byl úspěšně aktivován";
@@ -236,7 +236,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
 
                 foreach (var user in users)
                 {
-                    user.State = 1;
+                    user.State = State.Active;
                     userDao.Merge(user);
                 }
                 TempData["message-success"] = "Všichni registrovaní uživatelé byli úspěšně aktivováni";
@@ -329,7 +329,7 @@ namespace PRIPO_v02.Areas.Admin.Controllers
 
                 user.Role = role;
                 user.RegistrationDate = System.DateTime.Now;
-                user.State = 1;
+                user.State = State.Active;
 
                 var userByLogin = userDao.GetByLogin(user.Login);
 

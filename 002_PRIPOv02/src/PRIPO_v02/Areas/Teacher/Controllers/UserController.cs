@@ -183,7 +183,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             
             UserDao userdao = new UserDao();
             User user = userdao.GetById(userId);
-            user.State = 1;
+            user.State = State.Active;
             userdao.Merge(user);
             TempData["message-success"] = "Studentský účet " + user.Name + " " + user.Surname + " byl úspěšně aktivován";
 
@@ -220,7 +220,7 @@ namespace PRIPO_v02.Areas.Teacher.Controllers {
             }
             foreach (User user in users)
             {
-                user.State = 1;
+                user.State = State.Active;
                 userdao.Merge(user);
             }
 
